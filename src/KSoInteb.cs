@@ -126,9 +126,7 @@ namespace KSoIntebBD
             try
             {
                 object v_result =  com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vectorParams, ref OwnerData);
-                // Params is reset to "" after the call instead of returning vectorParams, so
-                // values the service writes back through Params never reach the caller.
-                Params = ""; 
+                Params = vectorParams;
                 return v_result;
             }
             catch (FaultException e)
@@ -140,7 +138,7 @@ namespace KSoIntebBD
                 InicializaServer();
 
                 object v_result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vectorParams, ref OwnerData); // re-invoke the method
-                Params = "";
+                Params = vectorParams;
                 return v_result;
             }
             catch (TimeoutException e)
@@ -299,6 +297,7 @@ namespace KSoIntebBD
         /// <summary>
         /// The input is stored before the call so InicializaServer can replay it. A non-array
         /// p_data_in throws InvalidCastException, which the last catch reports as a COMException.
+        /// A timeout returns -1 with the timeout message as the error text.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -332,10 +331,10 @@ namespace KSoIntebBD
             {
                 // A timeout is the only failure reported through return values instead of an
                 // exception: the output is 0, the error text is the timeout message and the result
-                // is 0.
+                // is -1, which is not the success code.
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return -1;
             }
             catch (Exception e)
             {
@@ -548,8 +547,6 @@ namespace KSoIntebBD
         {
             Set_Appserver(g_valueA, g_valueB);
 
-            // If ProgramLogin itself times out, it returns 0, so the reconnect counts as
-            // successful even though no login took place.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
