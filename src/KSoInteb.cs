@@ -554,14 +554,25 @@ namespace KSoIntebBD
         }
         
         /// <summary>
-        /// Creates a fresh channel on every call; the old channel in com is replaced without being
-        /// closed.
+        /// Creates a fresh channel on every call; the old channel in com is closed first, or
+        /// aborted when Close fails, as it does after a dropped session.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+            {
+                try
+                {
+                    ((IClientChannel)com).Close();
+                }
+                catch (Exception)
+                {
+                    ((IClientChannel)com).Abort();
+                }
+            }
             var factory = new ServiceWrapper<IKSoIntebWCF>(valueA, valueB);
             com = factory.Channel;
         }

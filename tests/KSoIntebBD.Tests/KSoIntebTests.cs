@@ -37,6 +37,11 @@ namespace KSoIntebBD.Tests
 
             k.Set_Appserver("localhost", servidor.Puerto);
             Assert.Equal(0, k.ProgramLogin(new object[] { "ADMIN", "ADMIN" }, out _, out _));
+
+            var anterior = (IClientChannel)typeof(KSoInteb).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(k);
+            k.Set_Appserver("localhost", servidor.Puerto);
+            Assert.Equal(CommunicationState.Closed, anterior.State);
+            Assert.Equal(0, k.ProgramLogin(new object[] { "ADMIN", "ADMIN" }, out _, out _));
         }
 
         [Fact]
