@@ -11,7 +11,7 @@ namespace KSoIntebBD
         /// <summary>
         /// Must be called first; it sets up the connection that every other member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
 
         /// <summary>
         /// Returns the service's login code; InicializaServer treats 0 as success.

@@ -41,8 +41,8 @@ namespace KSoIntebBD
         /// Endpoint arguments remembered from Set_Appserver so a reconnect can rebuild the channel
         /// with the same values.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
 
         #region IKSoIntebWCF Members
@@ -545,7 +545,7 @@ namespace KSoIntebBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
             {
@@ -557,10 +557,10 @@ namespace KSoIntebBD
         /// Creates a fresh channel on every call; the old channel in com is closed first, or
         /// aborted when Close fails, as it does after a dropped session.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
 
             if (com != null)
             {
@@ -573,7 +573,7 @@ namespace KSoIntebBD
                     ((IClientChannel)com).Abort();
                 }
             }
-            var factory = new ServiceWrapper<IKSoIntebWCF>(valueA, valueB);
+            var factory = new ServiceWrapper<IKSoIntebWCF>(servidor, puerto);
             com = factory.Channel;
         }
 

@@ -11,12 +11,9 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        /// <summary>
-        /// valueA is the server's host name and valueB its port.
-        /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
-            var direccion = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name.Substring(1));
+            var direccion = new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name.Substring(1));
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), direccion);
             Channel = factory.CreateChannel();
         }
