@@ -463,8 +463,7 @@ namespace KSoIntebBD
             try
             {
                 var vectorDatos = (object[])pDataIN;
-                var result = com.GenerarRMT(vectorDatos);
-                return result;
+                return com.GenerarRMT(vectorDatos);
             }
             catch (FaultException e)
             {
@@ -573,8 +572,7 @@ namespace KSoIntebBD
                     ((IClientChannel)com).Abort();
                 }
             }
-            var factory = new ServiceWrapper<IKSoIntebWCF>(servidor, puerto);
-            com = factory.Channel;
+            com = new ServiceWrapper<IKSoIntebWCF>(servidor, puerto).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
